@@ -46,8 +46,6 @@ namespace UnityEngine
 			for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
 			{
 				string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-				if (words.Length == 0) continue;
-
 				GameObject prefab = new(words[0]);
 				foreach (string component in words.Skip(1))
 				{
